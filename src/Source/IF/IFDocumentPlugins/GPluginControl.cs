@@ -37,7 +37,7 @@ namespace NationalInstruments.InstrumentFramework.Document.Plugins
         /// Definition to host the AxBootstrap VI in.
         /// </summary>
         public static readonly DependencyProperty DefinitionProperty =
-        DependencyProperty.Register("Definition", typeof(Definition), typeof(GPluginControl), new PropertyMetadata(OnDefinitionChanged, null));
+        DependencyProperty.Register("Definition", typeof(Definition), typeof(GPluginControl), new PropertyMetadata(null, OnDefinitionChanged));
 
         /// <summary>
         /// Options to instruct host of the AxBootstrap VI to customize its appearance and behavior.
