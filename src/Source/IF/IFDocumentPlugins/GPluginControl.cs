@@ -175,14 +175,14 @@ namespace NationalInstruments.InstrumentFramework.Document.Plugins
         private static void OnDefinitionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             GPluginControl owner = (GPluginControl)d;
-            owner.ThrowIfPropertyChangedAfterInitialize(owner.Definition, e.NewValue, nameof(owner.Definition));
+            owner.ThrowIfPropertyChangedAfterInitialize(e.OldValue, e.NewValue, nameof(owner.Definition));
             owner.InitializePresenter();
         }
 
         private static void OnHostVIOptionsOptionsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             GPluginControl owner = (GPluginControl)d;
-            owner.ThrowIfPropertyChangedAfterInitialize(owner.HostVIOptions, e.NewValue, nameof(owner.HostVIOptions));
+            owner.ThrowIfPropertyChangedAfterInitialize(e.OldValue, e.NewValue, nameof(owner.HostVIOptions));
             owner.InitializePresenter();
         }
 
