@@ -1,4 +1,4 @@
-// Strongly typed access to Strings.resx, as ResXFileCodeGenerator would write it.
+// Strongly typed access to Strings.resx.
 using System.Resources;
 
 namespace NationalInstruments.InstrumentFramework.Document.Plugins.Resources
