@@ -425,7 +425,7 @@ namespace NationalInstruments.InstrumentFramework.Document.Plugins
             // The message was not able to be sent, cancel the send.
             if ((bool)args.NewValue)
             {
-                _sendGenericMessageEventRegistered.TrySetCanceled();
+                _sendGenericMessageEventRegistered.TrySetResult(false);
                 VIHostControl.HasErrorChanged -= OnHasErrorChanged;
             }
         }
